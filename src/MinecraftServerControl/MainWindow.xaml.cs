@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon.Core;
 
 using System.Threading.Tasks;
 
@@ -57,7 +57,7 @@ namespace MinecraftServerControl
         {
             if (Properties.Settings.Default.showNewInfoPopup == true)
             {
-                taskbarNotifyIcon.ShowBalloonTip(App.prgmName, "New Message:" + Environment.NewLine + server.NewOutput, BalloonIcon.Info);
+                taskbarNotifyIcon.ShowNotification(App.prgmName, "New Message:" + Environment.NewLine + server.NewOutput, NotificationIcon.Info);
             }
         }
 

@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using AutoItX3Lib;
-using ConsoleManager;
-using Hardcodet.Wpf.TaskbarNotification;
 using ProcessWindowState;
 
 namespace MinecraftServerControl
