@@ -23,6 +23,8 @@ namespace MinecraftServerControl
 
 
         bool isRunningBat = false;
+        const string scriptRunningMessage = "A script is already running.\nPlease wait for that script to finish before starting another.";
+
         public MainWindow()
         {
             InitializeComponent();
@@ -75,7 +77,7 @@ namespace MinecraftServerControl
             }
             else
             {
-                commonDiags.commonDiags.errorMessage("A script is already running.\nPlease wait for that script to finish before starting another.", App.prgmName);
+                commonDiags.commonDiags.errorMessage(scriptRunningMessage, App.prgmName);
             }
         }
 
@@ -89,7 +91,10 @@ namespace MinecraftServerControl
                 string[] fileParts = files[0].Split('.');
                 if (fileParts[fileParts.Length - 1] == "txt" || fileParts[fileParts.Length - 1] == "mss")
                 {
-                    runbat(files[0]);
+                    if (isRunningBat == false)
+                        runbat(files[0]);
+                    else
+                        commonDiags.commonDiags.errorMessage(scriptRunningMessage, App.prgmName);
                 }
             }
         }
