@@ -152,7 +152,7 @@ namespace MinecraftServerControl
             if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.Up && commandList.Count > 0)
             {
                 if (cmdListPos == -5)
-                    cmdListPos = commandList.Count - 2;
+                    cmdListPos = commandList.Count;
 
                 cmdListPos--;
                 if (cmdListPos < 0)
@@ -191,7 +191,7 @@ namespace MinecraftServerControl
                         batRunning.Content = "";
                         textBox1.IsEnabled = true;
                     }));
-                    cmdListPos = commandList.Count - 1;
+                    cmdListPos = commandList.Count;
 
                     isRunningBat = false;
                 });
