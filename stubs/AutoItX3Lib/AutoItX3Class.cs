@@ -20,14 +20,12 @@ namespace AutoItX3Lib
             return title == activeTitle ? 1 : 0;
         }
 
-        public int WinSetState(string title, string text, int flags)
+        public void WinSetState(string title, string text, int flags)
         {
-            return title == activeTitle ? 1 : 0;
         }
 
-        public int MouseClick(string button, int x, int y)
+        public void MouseClick(string button, int x, int y)
         {
-            return 1;
         }
 
         public void Send(string keys)
