@@ -176,12 +176,19 @@ namespace MinecraftServerControl
             string[] commands = textBox1.Text.Split(Environment.NewLine.ToCharArray());
             var t = new Task(() =>
                 {
-                    foreach (string command in commands)
+                    try
                     {
-                        if (command != "")
+                        foreach (string command in commands)
                         {
-                            server.SpecialCommands(command);
+                            if (command != "")
+                            {
+                                server.SpecialCommands(command);
+                            }
                         }
+                    }
+                    catch (Exception ex)
+                    {
+                        commonDiags.commonDiags.errorMessage(ex.Message, App.prgmName);
                     }
                     
                     Dispatcher.Invoke(new Action(() =>

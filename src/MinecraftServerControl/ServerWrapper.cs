@@ -163,8 +163,15 @@ namespace MinecraftServerControl
                 }
             }
 
-            serverProcess.CancelErrorRead();
-            serverProcess.CancelOutputRead();
+            try
+            {
+                serverProcess.CancelErrorRead();
+                serverProcess.CancelOutputRead();
+            }
+            catch (InvalidOperationException)
+            {
+                //No read was begun: the server did not start.
+            }
             AllOutput = "";
         }
 
@@ -176,8 +183,15 @@ namespace MinecraftServerControl
                 SendCommand("stop");
             }
 
-            serverProcess.CancelErrorRead();
-            serverProcess.CancelOutputRead();
+            try
+            {
+                serverProcess.CancelErrorRead();
+                serverProcess.CancelOutputRead();
+            }
+            catch (InvalidOperationException)
+            {
+                //No read was begun: the server did not start.
+            }
             AllOutput = "";
         }
 
@@ -196,7 +210,7 @@ namespace MinecraftServerControl
 
             var t = new Task(() =>
                 {
-                    parse(fileName);
+                    RunBat(fileName);
                     if (runWhenDone != null)
                         runWhenDone();
                 });
@@ -205,7 +219,14 @@ namespace MinecraftServerControl
 
         public void RunBat(string fileName)
         {
-            parse(fileName);
+            try
+            {
+                parse(fileName);
+            }
+            catch (Exception ex)
+            {
+                commonDiags.commonDiags.errorMessage(ex.Message, App.prgmName);
+            }
         }
 
         void parse(string fileName)
